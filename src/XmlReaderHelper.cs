@@ -21,16 +21,10 @@ namespace BsiPeaksMsmsImportExport {
         }
 
         /// <summary>
-        /// The finalizer closes the reader. The stream is closed by the reader only when closeInput
-        /// was true.
+        /// Closes the reader. The stream is closed by the reader only when closeInput was true.
         /// </summary>
-        ~XmlReaderHelper() {
-            this.Close();
-        }
-
         public void Dispose() {
             this.Close();
-            GC.SuppressFinalize(this);
         }
 
         static XmlReader CreateReader(Stream stream, XmlNameTable nt, bool closeInput) {
