@@ -414,11 +414,14 @@ namespace BsiPeaksMsmsImportExport
                 // PeptideSET_INDEX as the first start element rejects the file.
                 if (!ReferenceEquals(this.reader.LocalNameObject, root))
                 {
+                    this.reader.Dispose();
                     throw new InvalidOperationException("Incorrect index file type");
                 }
             }
             catch (XmlException e)
             {
+                if (this.reader != null)
+                    this.reader.Dispose();
                 throw new InvalidOperationException("Invalid index file xml", e);
             }
         }

@@ -44,6 +44,7 @@ namespace BsiPeaksMsmsImportExport
                 {
                     string message = String.Format(CultureInfo.CurrentCulture,
                         "Expected root element {0} not found", this.rootNode);
+                    this.reader.Dispose();
                     throw new InvalidOperationException(message);
                 }
             }
@@ -51,6 +52,8 @@ namespace BsiPeaksMsmsImportExport
             {
                 // XML errors are rethrown as InvalidOperationException, so callers handle one
                 // exception type.
+                if (this.reader != null)
+                    this.reader.Dispose();
                 throw new InvalidOperationException(e.Message, e);
             }
         }
