@@ -96,13 +96,13 @@ namespace BsiPeaksMsmsImportExport
                 {
                     // The peptide hits are produced lazily. AddRange drains them here, while the
                     // subtree reader is still open.
-                    using (XmlReaderHelper trimmer = this.reader.ReadSubtree())
-                        hits.AddRange(ReadPeptideHits(trimmer));
+                    using (XmlReaderHelper peptideMatchTree = this.reader.ReadSubtree())
+                        hits.AddRange(ReadPeptideHits(peptideMatchTree));
                 }
                 else if (node == this.proteinMatchNode)
                 {
-                    using (XmlReaderHelper trimmer = this.reader.ReadSubtree())
-                        proteinMasses = CalculateProteinMasses(trimmer);
+                    using (XmlReaderHelper proteinMatchTree = this.reader.ReadSubtree())
+                        proteinMasses = CalculateProteinMasses(proteinMatchTree);
                 }
             }
             foreach (IDictionary<string, object> hit in hits)
@@ -131,11 +131,11 @@ namespace BsiPeaksMsmsImportExport
                     // read.
                     if (!proteinMasses.ContainsKey(protein.Accession))
                     {
-                        using (XmlReaderHelper trimmer = proteinMatches.ReadSubtree())
+                        using (XmlReaderHelper proteinTree = proteinMatches.ReadSubtree())
                         {
-                            if (trimmer.Reader.ReadToFollowing(this.sequenceAttribute))
+                            if (proteinTree.Reader.ReadToFollowing(this.sequenceAttribute))
                             {
-                                string sequence = trimmer.Reader.ReadString();
+                                string sequence = proteinTree.Reader.ReadString();
                                 try
                                 {
                                     // A sequence holding any residue that ResidueMass rejects
@@ -167,14 +167,14 @@ namespace BsiPeaksMsmsImportExport
                 Peptide peptide = FindPeptide(peptideMatches);
                 List<IDictionary<string, object>> modifications = new List<IDictionary<string, object>>();
                 List<Protein> proteins = new List<Protein>();
-                using (XmlReaderHelper trimmer = peptideMatches.ReadSubtree())
-                    while (trimmer.ReadToNextStartElement())
+                using (XmlReaderHelper peptideTree = peptideMatches.ReadSubtree())
+                    while (peptideTree.ReadToNextStartElement())
                     {
-                        object node = trimmer.LocalNameObject;
+                        object node = peptideTree.LocalNameObject;
                         if (node == this.modificationNode)
-                            modifications.Add(ReadModification(trimmer, peptide.Sequence.Length));
+                            modifications.Add(ReadModification(peptideTree, peptide.Sequence.Length));
                         else if (node == this.sourceNode)
-                            proteins.AddRange(ReadProteins(trimmer));
+                            proteins.AddRange(ReadProteins(peptideTree));
                     }
 
                 // One hit is yielded per source protein. A peptide with no protein under a source
@@ -270,10 +270,10 @@ namespace BsiPeaksMsmsImportExport
 
         double FindPeptideScore(XmlReaderHelper peptideMatches)
         {
-            string scoreAttribute = peptideMatches.GetRequiredAttribute(this.scoreAttribute);
+            string scoreString = peptideMatches.GetRequiredAttribute(this.scoreAttribute);
             try
             {
-                return Convert.ToDouble(scoreAttribute, CultureInfo.InvariantCulture);
+                return Convert.ToDouble(scoreString, CultureInfo.InvariantCulture);
             }
             catch (FormatException e)
             {

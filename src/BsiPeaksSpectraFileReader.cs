@@ -62,8 +62,8 @@ namespace BsiPeaksMsmsImportExport
         {
             // Only the first mass_spectrum element is read.
             if (this.reader.Reader.ReadToFollowing(this.massSpectrumNode))
-                using (XmlReaderHelper masstrimmer = this.reader.ReadSubtree())
-                    return ReadMassSpectrumNode(masstrimmer);
+                using (XmlReaderHelper massSpectrumTree = this.reader.ReadSubtree())
+                    return ReadMassSpectrumNode(massSpectrumTree);
             else
                 throw new InvalidOperationException("mass_spectrum node not found");
         }
