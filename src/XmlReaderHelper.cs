@@ -31,8 +31,7 @@ namespace BsiPeaksMsmsImportExport {
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.CloseInput = closeInput;
             settings.NameTable = nt;
-            XmlReader reader = XmlReader.Create(stream, settings);
-            return reader;
+            return XmlReader.Create(stream, settings);
         }
 
         /// <summary>
